@@ -1,9 +1,7 @@
 using System;
 using System.Drawing.Printing;
 using System.Runtime.InteropServices;
-using Logging;
-using static Logging.Logger;
-using static Messages;
+using static AcroPdfEventBridge.StringResources;
 
 namespace AcroPdfEventBridge
 {
@@ -119,12 +117,12 @@ namespace AcroPdfEventBridge
 		/// </summary>
 		public static IntPtr GetPrinterInfo(PrinterSettings settings)
 		{
-			if (Logger.Options.IsDebugMode)
+			if (SupportLogger.Instance.CurrentSettings.VerboseLogging)
 			{
-				Log(Get(10168) + settings.DefaultPageSettings.PaperSize + Get(10251) + settings.PrinterName, Level.Info);
+				SupportLogger.Instance.Log(Get(10168) + settings.DefaultPageSettings.PaperSize + Get(10251) + settings.PrinterName, LogLevel.Info);
 				PrinterSettings ps = new PrinterSettings();
 				ps.PrinterName = settings.PrinterName;
-				Log(Get(10278) + ps.DefaultPageSettings.PaperSize + Get(10251) + ps.PrinterName, Level.Info);
+				SupportLogger.Instance.Log(Get(10278) + ps.DefaultPageSettings.PaperSize + Get(10251) + ps.PrinterName, LogLevel.Info);
 			}
 
 			IntPtr h = IntPtr.Zero;   // The handle to the printer.
@@ -181,20 +179,20 @@ namespace AcroPdfEventBridge
 
 							Marshal.StructureToPtr(devmode, devmodeptr, false);
 
-							if (Logger.Options.IsDebugMode)
+							if (SupportLogger.Instance.CurrentSettings.VerboseLogging)
 							{
 								PrinterSettings ps = new PrinterSettings();
 								ps.PrinterName = settings.PrinterName;
-								Log(Get(10353) + ps.DefaultPageSettings.PaperSize + Get(10251) + ps.PrinterName, Level.Info);
+								SupportLogger.Instance.Log(Get(10353) + ps.DefaultPageSettings.PaperSize + Get(10251) + ps.PrinterName, LogLevel.Info);
 							}
 
 							bool b = SetPrinter(h, 9, devmodeptr, 0);
 
-							if (Logger.Options.IsDebugMode)
+							if (SupportLogger.Instance.CurrentSettings.VerboseLogging)
 							{
 								PrinterSettings ps = new PrinterSettings();
 								ps.PrinterName = settings.PrinterName;
-								Log(Get(10462) + ps.DefaultPageSettings.PaperSize + Get(10251) + ps.PrinterName, Level.Info);
+								SupportLogger.Instance.Log(Get(10462) + ps.DefaultPageSettings.PaperSize + Get(10251) + ps.PrinterName, LogLevel.Info);
 							}
 
 							// Always free the allocated memory.
@@ -208,7 +206,7 @@ namespace AcroPdfEventBridge
 			}
 			catch (Exception e)
 			{
-				Log(Get(10569) + e.Message, Level.Info);
+				SupportLogger.Instance.Log(Get(10569) + e.Message, LogLevel.Info);
 			}
 
 			// The caller passes this back to ApplyPrinterInfo to restore the saved settings.
@@ -253,19 +251,19 @@ namespace AcroPdfEventBridge
 						IntPtr e = Marshal.AllocHGlobal(dwNeeded);
 						Marshal.StructureToPtr(scdmode, e, false);
 
-						if (Logger.Options.IsDebugMode)
+						if (SupportLogger.Instance.CurrentSettings.VerboseLogging)
 						{
 							PrinterSettings ps = new PrinterSettings();
 							ps.PrinterName = printerName;
-							Log(Get(10626) + ps.DefaultPageSettings.PaperSize + Get(10251) + ps.PrinterName, Level.Info);
+							SupportLogger.Instance.Log(Get(10626) + ps.DefaultPageSettings.PaperSize + Get(10251) + ps.PrinterName, LogLevel.Info);
 						}
 
 						bool bSuccess2 = SetPrinter(h, 9, e, 0);
 
-						if (Logger.Options.IsDebugMode)
+						if (SupportLogger.Instance.CurrentSettings.VerboseLogging)
 						{
 							PrinterSettings ps = new PrinterSettings();
-							Log(Get(10747) + ps.DefaultPageSettings.PaperSize + Get(10251) + ps.PrinterName, Level.Info);
+							SupportLogger.Instance.Log(Get(10747) + ps.DefaultPageSettings.PaperSize + Get(10251) + ps.PrinterName, LogLevel.Info);
 						}
 						// Always free the allocated memory.
 						Marshal.FreeHGlobal(e);
@@ -278,7 +276,7 @@ namespace AcroPdfEventBridge
 			}
 			catch (Exception e)
 			{
-				Log(Get(10866) + e.Message, Level.Error);
+				SupportLogger.Instance.Log(Get(10866) + e.Message, LogLevel.Error);
 			}
 		}
 	}

@@ -28,13 +28,13 @@ namespace AcroPdfEventBridge
             // Logging failures are swallowed so the handler itself never throws.
             try
             {
-                Logging2.Instance.WriteLog("예외 발생", Severity.Error);
+                SupportLogger.Instance.Log("예외 발생", LogLevel.Error);
 
 
                 // ExceptionObject can be a non-Exception object, in which case this cast throws
                 // and the catch below absorbs it.
                 Exception ex = (Exception)e.ExceptionObject;
-                Logging2.Instance.WriteLog(Messages.Get(2502) + ex.Message, Severity.Error);
+                SupportLogger.Instance.Log(StringResources.Get(2502) + ex.Message, LogLevel.Error);
 
                 
             }

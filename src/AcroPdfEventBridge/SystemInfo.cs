@@ -4,9 +4,7 @@ using System.Collections.Generic;
 using System.Collections;
 using System.Diagnostics;
 using System.Security.Principal;
-using Logging;
-using static Logging.Logger;
-using static Messages;
+using static AcroPdfEventBridge.StringResources;
 
 namespace AcroPdfEventBridge
 {
@@ -22,7 +20,7 @@ namespace AcroPdfEventBridge
 		/// </summary>
 		public static string GetUserName()
 		{
-			Log(Get(9383), Level.Info);
+			SupportLogger.Instance.Log(Get(9383), LogLevel.Info);
 
 			string userName = "";
 			string domainName = "";
@@ -44,11 +42,11 @@ namespace AcroPdfEventBridge
 			}
 			catch (Exception e)
 			{
-				Log(Get(9432) + e.Message, Level.Error);
+				SupportLogger.Instance.Log(Get(9432) + e.Message, LogLevel.Error);
 			}
 
 			// domainName is never assigned here, so the logged domain is always empty.
-			Log(Get(9491) + userName + Get(9548) + domainName + Get(9569), Level.Info);
+			SupportLogger.Instance.Log(Get(9491) + userName + Get(9548) + domainName + Get(9569), LogLevel.Info);
 			return userName;
 		}
 
@@ -58,7 +56,7 @@ namespace AcroPdfEventBridge
 		/// </summary>
 		internal static List<String> GetSystemInfoLines()
 		{
-			Log(Get(9580), Level.Info);
+			SupportLogger.Instance.Log(Get(9580), LogLevel.Info);
 
 			try
 			{
@@ -86,13 +84,13 @@ namespace AcroPdfEventBridge
 				{
 					lines.Add(String.Format(Get(3696), ide.Key, ide.Value));
 				}
-				Log(Get(10056), Level.Info);
+				SupportLogger.Instance.Log(Get(10056), LogLevel.Info);
 
 				return lines;
 			}
 			catch (Exception e)
 			{
-				Log(Get(10105) + e.Message, Level.Error);
+				SupportLogger.Instance.Log(Get(10105) + e.Message, LogLevel.Error);
 			}
 
 			return new List<String>();
@@ -102,16 +100,16 @@ namespace AcroPdfEventBridge
 		/// Each info line is logged at the caller's level, while the surrounding start and end
 		/// markers always go out at Info.
 		/// </summary>
-		internal static void WriteSystemInfo(Level level)
+		internal static void WriteSystemInfo(LogLevel level)
 		{
-			Log(Get(3790), Level.Info);
+			SupportLogger.Instance.Log(Get(3790), LogLevel.Info);
 
 			foreach (string s in GetSystemInfoLines())
 			{
-				Log(s, level);
+				SupportLogger.Instance.Log(s, level);
 			}
 
-			Log(Get(3847), Level.Info);
+			SupportLogger.Instance.Log(Get(3847), LogLevel.Info);
 		}
 	}
 }

@@ -1,0 +1,5 @@
+namespace AcroPdfEventBridge {
+    enum PageMode {
+        Default,
+    }
+}
