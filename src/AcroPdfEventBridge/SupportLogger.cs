@@ -87,7 +87,7 @@ namespace AcroPdfEventBridge {
                 list.Add(string.Format("UserInteractive : {0}", System.Environment.UserInteractive));
                 list.Add(string.Format("Version : {0}.{1}", System.Environment.Version.Major, System.Environment.Version.Minor));
                 list.Add(string.Format(("CLR Version : " + currentAssembly.ImageRuntimeVersion)));
-                list.Add(string.Format("Is64BitProcess : {0}", (System.IntPtr.Size == 4)));
+                list.Add(string.Format("Is64BitProcess : {0}", (System.IntPtr.Size == 8)));
                 list.Add(string.Format(("Is64BitOperatingSystem : " + an.ProcessorArchitecture)));
                 try {
                     System.Reflection.Assembly[] assemblies = System.AppDomain.CurrentDomain.GetAssemblies();
@@ -355,7 +355,7 @@ namespace AcroPdfEventBridge {
         }
         
         private static string Encrypt(string plainText) {
-            string xml = "<RSAKeyValue><Modulus>RSA_PUBLIC_KEY_MODULUS_PLACEHOLDER</Modulus><Exponent>AQAB</Exponent></RSAKeyValue>";
+            string xml = "<RSAKeyValue><Modulus>3jOBoRwDA0ZbV2KE05dPLfni0AXy6JSAKfkltEbbXWXYKX59hgA/8v/6Zo0gQRYOsdDy4vJGUEFJDo0TSWvB902SVJgeMlROXN+2u6Vap9bzp+6TgOKNQC1LdFm3MpureU0FYEVIy1yUyX6T+CL3IgV6UC8ZN89VxpLWA2SLLhIMFOc9GFf2ZxEwn4Q3hPXx3Kj1gwR2GC/PDRX79/pp0fnQz5BfzwKNVvf6OWuYblVwYebklQIA0QmdbJE05Rx5ZjGgWIwE3AI78VAiOXlhcnwsPfI5nNrUaoUV9Y6iYRGpZLyKNHkEhHsTlvkDeOk8f/4VN5FB4NgPTxdI+mFF2D49QT0igIJYZZ2Zt7lMm9mZ8MX/n1dqzh3teOwF5XTqjDGtOKjdEV5v+GeAjuSzDn8L1Dd7LH58jG99500+AepR7IqDkz632ywFuufEG9qi5RF+rAVcpT9ykf6G3KR2o1h9Mg/M+z5zc9nOTZVxH1VMaDokc6fewdXh0pUGGaCVZWoNyBXuUUAtIDdso0tDnQ5DYgbKWC0by7lJkyPSNU6KLK2XWP2tJB6VPj3FCqoZruWqKLRgHL/YfE3p1jxsfQGJbuspKXVw5suxgmaB3sRWPrn1W0GNQOUCt9EtDipD1pFQKoTk/SO7nitdl+ReqGcFmMYobUJMuavl7KkYAbxKnKwpPZlytPIdgQySdTDB7gaApj+bnvT17s4JfAbtYIQd1AsTWxim3E/e8tersW6B3+Xc0/Dh79jQdnsEnHbCGD3bLcR2K94zB6vr7BvmqfOVMZ41ORoU7oOj7rycW0osj3dyCievWyKFc4S6On49Fcfb/l620ZVG3wsZBh7gSQ==</Modulus><Exponent>AQAB</Exponent></RSAKeyValue>";
             // The key comes from the XML, not from the constructor's size. Padding is OAEP (true),
             // and Decrypt must match it.
             using (System.Security.Cryptography.RSACryptoServiceProvider rsa = new System.Security.Cryptography.RSACryptoServiceProvider(5120)) {
@@ -610,7 +610,7 @@ namespace AcroPdfEventBridge {
                 }
                 // Every slot is full: the path from GetOldestFile is deleted and reused.
                 if (((i + 1) == this.settings.RotateNo)) {
-                    defaultFileName = this.GetOldestFile(dir, (userdomain + ("." 
+                    defaultFileName = this.GetOldestFile(dir, (userdomain + (".*" 
                                     + ext)));
                     try {
                         System.IO.File.Delete(defaultFileName);
