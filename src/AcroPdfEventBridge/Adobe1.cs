@@ -23,7 +23,6 @@ namespace AdobeHelper
 
 		public Adobe1()
 		{
-			ShowInTaskbar = false;
 			Controls.Add(axAcroPDF);
 		}
 
