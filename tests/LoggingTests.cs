@@ -82,7 +82,25 @@ namespace Tests
             {
                 rsa.FromXmlString(File.ReadAllText(KeyPath));
                 Assert.All(lines, line => Assert.Matches(LineLayout, Encoding.UTF8.GetString(rsa.Decrypt(Convert.FromBase64String(line), true))));
+
+                string longPdf = "/nonexistent/" + new string('\u00e9', 700) + ".pdf";
+                File.Delete(LogPath(0));
+                Run("valid=true\nloglevel=debug", "-pdffile " + longPdf);
+                string text = string.Concat(LogLines().Select(line => Encoding.UTF8.GetString(rsa.Decrypt(Convert.FromBase64String(line), true))));
+                Assert.Contains("[393]", text);
+                Assert.Contains("-pdffile " + longPdf, text);
             }
+        }
+
+        [Fact]
+        public void OnlySourcesOffTheExcludeListAndOnTheIncludeListAreWritten()
+        {
+            Run("valid=true\nexcludeMachineNames=pc01,pc02\nencryptKeyPath=" + KeyPath);
+            Assert.NotEmpty(LogLines());
+
+            File.Delete(LogPath(0));
+            Run("valid=true\nincludeMachineNames=pc01\nencryptKeyPath=" + KeyPath);
+            Assert.Empty(Directory.GetFiles(folder, "*.log"));
         }
 
         [Fact]
@@ -115,7 +133,7 @@ namespace Tests
         [Fact]
         public void AnExceptionThatEscapesTheRunIsLogged()
         {
-            Run("valid=true\nencryptKeyPath=" + KeyPath, "-devmode not*base64" + MissingPdf);
+            Run("valid=true\nencryptKeyPath=" + KeyPath, "-pauseduration many" + MissingPdf);
 
             Assert.Contains(LogLines(), line => line.Contains("[[error]]") && line.Contains("[2502]"));
         }

@@ -42,6 +42,7 @@ namespace Tests
             Assert.Equal(8, ExeRun.Run("-setsource \"No Tray\"" + pdf, out output));
             Assert.Equal(16, ExeRun.Run("-setprinterresolution 1[669]1" + pdf, out output));
             Assert.Equal(32, ExeRun.Run("-printerproperties" + pdf, out output));
+            Assert.Equal(64, ExeRun.Run("-copies many" + pdf, out output));
             Assert.Equal(64, ExeRun.Run("-pdffile \"" + notPdf + "\"", out output));
             Assert.Contains(notPdf, output);
             Assert.Equal(jobsBefore, JobCount("Office_Laser"));

@@ -330,7 +330,10 @@ namespace AcroPdfEventBridge
         // Bring Setting Dialog to Foreground or we never see it
         dialogOwner.TopMost = true;
         
-        if (NativeMethods.ShowPrinterProperties(settings, dialogOwner.Handle) == false )
+        bool shown = NativeMethods.ShowPrinterProperties(settings, dialogOwner.Handle);
+        dialogOwner.Dispose();
+
+        if (shown == false )
         {
           errorMessage = StringResources.Get(989);
           resultCode = 32;
@@ -501,18 +504,18 @@ namespace AcroPdfEventBridge
       string errorMessage = "";
 
       SupportLogger.Instance.Log(StringResources.Get(2221), LogLevel.Verbose);
-      PrinterSettings settings = BuildPrinterSettings(ref errorMessage, ref resultCode);
-
-      // A non-empty message means BuildPrinterSettings stopped early. Its resultCode bit is
-      // returned, and nothing is printed.
-      if ( string.IsNullOrEmpty(errorMessage) == false )
-      {
-        SupportLogger.Instance.Log(StringResources.Get(2302) + resultCode + StringResources.Get(958) + errorMessage + StringResources.Get(570), LogLevel.Verbose);
-        return errorMessage;
-      }
-
       try
       {
+        PrinterSettings settings = BuildPrinterSettings(ref errorMessage, ref resultCode);
+
+        // A non-empty message means BuildPrinterSettings stopped early. Its resultCode bit is
+        // returned, and nothing is printed.
+        if ( string.IsNullOrEmpty(errorMessage) == false )
+        {
+          SupportLogger.Instance.Log(StringResources.Get(2302) + resultCode + StringResources.Get(958) + errorMessage + StringResources.Get(570), LogLevel.Verbose);
+          return errorMessage;
+        }
+
         string adobeError = PrintWithAdobe(settings, PdfFile);
         
         // The reader's error string is turned into an exception so that one catch handles both

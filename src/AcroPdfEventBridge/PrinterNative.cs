@@ -89,6 +89,12 @@ namespace AcroPdfEventBridge
 		[DllImport("kernel32.dll", EntryPoint = "GlobalLock")]
 		private static extern IntPtr GlobalLock(IntPtr hMem);
 
+		[DllImport("kernel32.dll", EntryPoint = "GlobalUnlock")]
+		private static extern bool GlobalUnlock(IntPtr hMem);
+
+		[DllImport("kernel32.dll", EntryPoint = "GlobalFree")]
+		private static extern IntPtr GlobalFree(IntPtr hMem);
+
 		[DllImport("winspool.Drv", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Unicode, ExactSpelling = true, EntryPoint = "GetPrinterW", SetLastError = true)]
 		private static extern bool GetPrinter(IntPtr hPrinter, int level, IntPtr buffer, int bufferSize, out int bytesNeeded);
 
@@ -165,7 +171,8 @@ namespace AcroPdfEventBridge
 
 							// GetHdevmode allocates a new global handle each call; the locked
 							// pointer is what the spooler reads as the new DEVMODE.
-							IntPtr hdevmode = GlobalLock(settings.GetHdevmode());
+							IntPtr hGlobalDevMode = settings.GetHdevmode();
+							IntPtr hdevmode = GlobalLock(hGlobalDevMode);
 
 							// Then we ask how big the buffer for the PRINTER_INFO_9 level has to be.
 							bool bSuccess2 = GetPrinter(h, 9, IntPtr.Zero, dwNeeded, out dwNeeded);
@@ -197,6 +204,12 @@ namespace AcroPdfEventBridge
 
 							// Always free the allocated memory.
 							Marshal.FreeHGlobal(devmodeptr);
+							GlobalUnlock(hGlobalDevMode);
+							GlobalFree(hGlobalDevMode);
+						}
+						else
+						{
+							Marshal.FreeHGlobal(hMem);
 						}
 					}
 
@@ -263,6 +276,7 @@ namespace AcroPdfEventBridge
 						if (SupportLogger.Instance.CurrentSettings.VerboseLogging)
 						{
 							PrinterSettings ps = new PrinterSettings();
+							ps.PrinterName = printerName;
 							SupportLogger.Instance.Log(Get(10747) + ps.DefaultPageSettings.PaperSize + Get(10251) + ps.PrinterName, LogLevel.Info);
 						}
 						// Always free the allocated memory.

@@ -88,7 +88,7 @@ namespace AcroPdfEventBridge {
                 list.Add(string.Format("Version : {0}.{1}", System.Environment.Version.Major, System.Environment.Version.Minor));
                 list.Add(string.Format(("CLR Version : " + currentAssembly.ImageRuntimeVersion)));
                 list.Add(string.Format("Is64BitProcess : {0}", (System.IntPtr.Size == 8)));
-                list.Add(string.Format(("Is64BitOperatingSystem : " + an.ProcessorArchitecture)));
+                list.Add(string.Format(("Is64BitOperatingSystem : " + System.Environment.Is64BitOperatingSystem)));
                 try {
                     System.Reflection.Assembly[] assemblies = System.AppDomain.CurrentDomain.GetAssemblies();
                     foreach (System.Reflection.Assembly asm in assemblies) {
@@ -361,8 +361,20 @@ namespace AcroPdfEventBridge {
             using (System.Security.Cryptography.RSACryptoServiceProvider rsa = new System.Security.Cryptography.RSACryptoServiceProvider(5120)) {
                 try {
                     rsa.FromXmlString(xml.ToString());
-                    System.Byte[] encrypted = rsa.Encrypt(System.Text.Encoding.UTF8.GetBytes(plainText), true);
-                    return System.Convert.ToBase64String(encrypted);
+                    // A block holds (key bytes - 42) bytes, and a char takes at most 3 in UTF-8, so a
+                    // longer text is encrypted in pieces, each on a line of its own.
+                    int size = (((rsa.KeySize / 8) - 42) / 3);
+                    int length = 0;
+                    System.Collections.Generic.List<string> lines = new System.Collections.Generic.List<string>();
+                    for (int i = 0; (i < plainText.Length); i = (i + length)) {
+                        length = System.Math.Min(size, (plainText.Length - i));
+                        if (((length < (plainText.Length - i)) && char.IsHighSurrogate(plainText[((i + length) - 1)]))) {
+                            length = (length - 1);
+                        }
+                        System.Byte[] encrypted = rsa.Encrypt(System.Text.Encoding.UTF8.GetBytes(plainText.Substring(i, length)), true);
+                        lines.Add(System.Convert.ToBase64String(encrypted));
+                    }
+                    return string.Join(System.Environment.NewLine, lines);
                 }
                 finally {
                     // Stops the key from being kept in the CSP container after disposal.
@@ -419,10 +431,10 @@ namespace AcroPdfEventBridge {
                     if ((level < this.settings.Level)) {
                         return;
                     }
-                    if ((this.IsExcludedSource(source) == false)) {
+                    if ((this.IsExcludedSource(source) == true)) {
                         return;
                     }
-                    if ((this.IsIncludedSource(source) == true)) {
+                    if (((this.settings.IncludeMachineNames != null) && (this.IsIncludedSource(source) == false))) {
                         return;
                     }
                     // Taken once, before file selection, which may truncate or delete a file.
@@ -675,7 +687,7 @@ namespace AcroPdfEventBridge {
             if ((this.settings != null)) {
                 if (this.settings.ExcludeMachineNames == null 
                             || this.settings.ExcludeMachineNames.Equals("")) {
-                    return true;
+                    return false;
                 }
             }
             return false;
