@@ -209,7 +209,7 @@ namespace AcroPdfEventBridge
         SupportLogger.Instance.WriteEnvironmentReport(LogLevel.Verbose);
       
       
-      AdobeHelper.Adobe1.AdobeScriptFix();
+      AdobeHelper.AdobeReaderForm.AdobeScriptFix();
       
       int resultCode = 1;
       string message = Print(ref resultCode);
@@ -232,7 +232,7 @@ namespace AcroPdfEventBridge
     {
       SupportLogger.Instance.Log(StringResources.Get(579), LogLevel.Verbose);
 
-      AdobeHelper.Adobe1 adobe = new AdobeHelper.Adobe1();
+      AdobeHelper.AdobeReaderForm adobe = new AdobeHelper.AdobeReaderForm();
 
       // The form is kept off-screen and hidden so that no window shows while it hosts the reader
       // control.

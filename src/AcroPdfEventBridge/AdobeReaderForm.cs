@@ -10,7 +10,7 @@ namespace AdobeHelper
 	/// Hidden form that hosts the reader control and prints one file on PrinterName when shown,
 	/// then closes itself. Error stays null or empty on success.
 	/// </summary>
-	class Adobe1 : Form
+	class AdobeReaderForm : Form
 	{
 		private AxAcroPDFLib.AxAcroPDF axAcroPDF = new AxAcroPDFLib.AxAcroPDF();
 
@@ -21,7 +21,7 @@ namespace AdobeHelper
 		public string Range { get; set; }
 		public string Error { get; set; }
 
-		public Adobe1()
+		public AdobeReaderForm()
 		{
 			Controls.Add(axAcroPDF);
 		}
