@@ -211,7 +211,7 @@ namespace AcroPdfEventBridge
       
       AdobeHelper.AdobeReaderForm.AdobeScriptFix();
       
-      int resultCode = 1;
+      int resultCode = (int)ResultCode.Success;
       string message = Print(ref resultCode);
 
       // Console output is skipped when running with UseShellExecute set; the result code is still
@@ -304,7 +304,7 @@ namespace AcroPdfEventBridge
         if (found == false)
         {
           errorMessage = StringResources.Get(770);
-          resultCode = 2;
+          resultCode = (int)ResultCode.InvalidPrinter;
           SupportLogger.Instance.Log(StringResources.Get(851) + resultCode + StringResources.Get(958) + errorMessage + StringResources.Get(570), LogLevel.Verbose);
           return settings;
         }
@@ -336,7 +336,7 @@ namespace AcroPdfEventBridge
         if (shown == false )
         {
           errorMessage = StringResources.Get(989);
-          resultCode = 32;
+          resultCode = (int)ResultCode.SettingsDialogFailed;
           SupportLogger.Instance.Log(StringResources.Get(851) + resultCode + StringResources.Get(958) + errorMessage + StringResources.Get(570), LogLevel.Verbose);
           return settings;
         }
@@ -388,7 +388,7 @@ namespace AcroPdfEventBridge
         if (sizeFound == false)
         {
           errorMessage = StringResources.Get(1102);
-          resultCode = 4;
+          resultCode = (int)ResultCode.InvalidPaperSize;
           SupportLogger.Instance.Log(StringResources.Get(851) + resultCode + StringResources.Get(958) + errorMessage + StringResources.Get(570), LogLevel.Verbose);
           return settings;
         }
@@ -427,7 +427,7 @@ namespace AcroPdfEventBridge
 
         if (sourceFound == false)
         {
-          resultCode = 8;
+          resultCode = (int)ResultCode.InvalidPaperSource;
           errorMessage = StringResources.Get(1205);
           SupportLogger.Instance.Log(StringResources.Get(851) + resultCode + StringResources.Get(958) + errorMessage + StringResources.Get(570), LogLevel.Verbose);
           return settings;
@@ -453,7 +453,7 @@ namespace AcroPdfEventBridge
         if (resolutionFound == false)
         {
           errorMessage = StringResources.Get(1292);
-          resultCode = 16;
+          resultCode = (int)ResultCode.InvalidResolution;
           SupportLogger.Instance.Log(StringResources.Get(851) + resultCode + StringResources.Get(958) + errorMessage + StringResources.Get(570), LogLevel.Verbose);
           return settings;
         }
@@ -526,7 +526,7 @@ namespace AcroPdfEventBridge
       catch (System.Exception ex)
       {
         errorMessage = StringResources.Get(2373) + ex.Message;
-        resultCode = 64;
+        resultCode = (int)ResultCode.PrintFailed;
         SupportLogger.Instance.Log(StringResources.Get(2302) + resultCode + StringResources.Get(958) + errorMessage + StringResources.Get(570), LogLevel.Verbose);
         return errorMessage;
       }
@@ -540,15 +540,15 @@ namespace AcroPdfEventBridge
       }
 
       // Success is set only after printing returns with no error.
-      resultCode = 1;
+      resultCode = (int)ResultCode.Success;
       errorMessage = StringResources.Get(2420);
       SupportLogger.Instance.Log(StringResources.Get(2302) + resultCode + StringResources.Get(958) + errorMessage + StringResources.Get(570), LogLevel.Verbose);
       return errorMessage;
     }
 
     /// <summary>
-    /// The values match the literal codes assigned above. Each run sets exactly one of them, so
-    /// scripts can test bits, but flags are never combined here.
+    /// Each run sets exactly one of these codes, so scripts can test bits, but flags are never
+    /// combined here.
     /// </summary>
     [Flags]
     private enum ResultCode
