@@ -133,12 +133,12 @@ namespace AcroPdfEventBridge
 
 			IntPtr h = IntPtr.Zero;   // The handle to the printer.
 			IntPtr hMem = IntPtr.Zero;   // A block of memory for the PRINTER_INFO_2 structure.
-			IntPtr hDevMode = IntPtr.Zero;   // The PRINTER_INFO_2 block handed back to the caller.
+			IntPtr printerInfo = IntPtr.Zero;   // The PRINTER_INFO_2 block handed back to the caller.
 
 			try
 			{
 				// Try opening the printer so we can get a handle which we can use later to change the settings.
-				bool bSuccess = OpenPrinter(settings.PrinterName, out h, IntPtr.Zero);
+				OpenPrinter(settings.PrinterName, out h, IntPtr.Zero);
 
 				// If we could not open the printer then abort here.
 				if (h != IntPtr.Zero)
@@ -167,7 +167,7 @@ namespace AcroPdfEventBridge
 							// The PRINTER_INFO_2 buffer is not freed here because it is returned;
 							// its string and DevMode pointers point into the same block, so it
 							// must stay alive until ApplyPrinterInfo consumes it.
-							hDevMode = hMem;
+							printerInfo = hMem;
 
 							// GetHdevmode allocates a new global handle each call; the locked
 							// pointer is what the spooler reads as the new DEVMODE.
@@ -175,7 +175,7 @@ namespace AcroPdfEventBridge
 							IntPtr hdevmode = GlobalLock(hGlobalDevMode);
 
 							// Then we ask how big the buffer for the PRINTER_INFO_9 level has to be.
-							bool bSuccess2 = GetPrinter(h, 9, IntPtr.Zero, dwNeeded, out dwNeeded);
+							GetPrinter(h, 9, IntPtr.Zero, dwNeeded, out dwNeeded);
 
 							//Pass DEVMODE object with new settings
 							PrinterInfo9 devmode = new PrinterInfo9();
@@ -193,7 +193,7 @@ namespace AcroPdfEventBridge
 								SupportLogger.Instance.Log(Get(10353) + ps.DefaultPageSettings.PaperSize + Get(10251) + ps.PrinterName, LogLevel.Info);
 							}
 
-							bool b = SetPrinter(h, 9, devmodeptr, 0);
+							SetPrinter(h, 9, devmodeptr, 0);
 
 							if (SupportLogger.Instance.CurrentSettings.VerboseLogging)
 							{
@@ -214,7 +214,7 @@ namespace AcroPdfEventBridge
 					}
 
 					// Don't forget to close the printer.
-					bool cp = ClosePrinter(h);
+					ClosePrinter(h);
 				}
 			}
 			catch (Exception e)
@@ -223,7 +223,7 @@ namespace AcroPdfEventBridge
 			}
 
 			// The caller passes this back to ApplyPrinterInfo to restore the saved settings.
-			return hDevMode;
+			return printerInfo;
 		}
 
 		/// <summary>
@@ -238,17 +238,17 @@ namespace AcroPdfEventBridge
 			try
 			{
 				// Try opening the printer so we can get a handle which we can use later to change the settings.
-				bool bSuccess = OpenPrinter(printerName, out h, IntPtr.Zero);
+				OpenPrinter(printerName, out h, IntPtr.Zero);
 
 				// If we could not open the printer then abort here.
 				if (h != IntPtr.Zero)
 				{
-					PrinterInfo9 scdmode = new PrinterInfo9();
+					PrinterInfo9 devmode = new PrinterInfo9();
 					// printerInfo must be the block from GetPrinterInfo; the DevMode pointer
 					// inside it refers to memory within that same block.
 					PrinterInfo2 oldpi = (PrinterInfo2)Marshal.PtrToStructure(printerInfo, typeof(PrinterInfo2));
 
-					scdmode.DevMode = oldpi.DevMode;
+					devmode.DevMode = oldpi.DevMode;
 
 					// To change the settings we first have to ask the printer how big the buffer needs to be that holds these settings.
 					// For that reason we call GetPrinter() with the PRINTER_INFO_9 level.The second and the third parameter are zero so this call does nothing but
@@ -261,8 +261,8 @@ namespace AcroPdfEventBridge
 					// If dwNeeded is zero we could not get the buffer size and have to abort here.
 					if (dwNeeded > 0)
 					{
-						IntPtr e = Marshal.AllocHGlobal(dwNeeded);
-						Marshal.StructureToPtr(scdmode, e, false);
+						IntPtr devmodeptr = Marshal.AllocHGlobal(dwNeeded);
+						Marshal.StructureToPtr(devmode, devmodeptr, false);
 
 						if (SupportLogger.Instance.CurrentSettings.VerboseLogging)
 						{
@@ -271,7 +271,7 @@ namespace AcroPdfEventBridge
 							SupportLogger.Instance.Log(Get(10626) + ps.DefaultPageSettings.PaperSize + Get(10251) + ps.PrinterName, LogLevel.Info);
 						}
 
-						bool bSuccess2 = SetPrinter(h, 9, e, 0);
+						SetPrinter(h, 9, devmodeptr, 0);
 
 						if (SupportLogger.Instance.CurrentSettings.VerboseLogging)
 						{
@@ -280,12 +280,12 @@ namespace AcroPdfEventBridge
 							SupportLogger.Instance.Log(Get(10747) + ps.DefaultPageSettings.PaperSize + Get(10251) + ps.PrinterName, LogLevel.Info);
 						}
 						// Always free the allocated memory.
-						Marshal.FreeHGlobal(e);
+						Marshal.FreeHGlobal(devmodeptr);
 						// printerInfo is released only on this path, so the caller must not use or
 						// free it after a successful call.
 						Marshal.FreeHGlobal(printerInfo);
 					}
-					bool results = ClosePrinter(h);
+					ClosePrinter(h);
 				}
 			}
 			catch (Exception e)
