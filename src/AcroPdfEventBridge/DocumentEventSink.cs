@@ -26,7 +26,7 @@ namespace AcroPdfEventBridge
             IConnectionPoint foundPoint = null;
             Guid iid = new Guid(new byte[] { 0xd1, 0xe1, 0x90, 0xe7, 0xe8, 0x9d, 0x53, 0x48, 0x8a, 0xc6, 0x93, 0x3d, 0x4f, 0xd9, 0xc9, 0x27 });
             connectionPointContainer.FindConnectionPoint(ref iid, out foundPoint);
-            connectionPoint = (IConnectionPoint)foundPoint;
+            connectionPoint = foundPoint;
             sinkHelpers = new ArrayList();
         }
 
@@ -49,7 +49,7 @@ namespace AcroPdfEventBridge
                     connectionPoint.Advise(sinkHelper, out dwCookie);
                     sinkHelper.m_dwCookie = dwCookie;
                     sinkHelper.m_OnErrorDelegate = value;
-                    Int32 index = sinkHelpers.Add(sinkHelper);
+                    sinkHelpers.Add(sinkHelper);
                 }
             }
             remove
@@ -78,7 +78,7 @@ namespace AcroPdfEventBridge
                                     // fields are reset, so the next add reinitializes.
                                     if (count <= 1)
                                     {
-                                        Int32 refCount = Marshal.ReleaseComObject(connectionPoint);
+                                        Marshal.ReleaseComObject(connectionPoint);
                                         connectionPoint = null;
                                         sinkHelpers = null;
                                     }
@@ -108,7 +108,7 @@ namespace AcroPdfEventBridge
                     connectionPoint.Advise(sinkHelper, out dwCookie);
                     sinkHelper.m_dwCookie = dwCookie;
                     sinkHelper.m_OnMessageDelegate = value;
-                    Int32 index = sinkHelpers.Add(sinkHelper);
+                    sinkHelpers.Add(sinkHelper);
                 }
             }
             remove
@@ -130,7 +130,7 @@ namespace AcroPdfEventBridge
                                     connectionPoint.Unadvise(sinkHelper.m_dwCookie);
                                     if (count <= 1)
                                     {
-                                        Int32 refCount = Marshal.ReleaseComObject(connectionPoint);
+                                        Marshal.ReleaseComObject(connectionPoint);
                                         connectionPoint = null;
                                         sinkHelpers = null;
                                     }

@@ -26,7 +26,7 @@ namespace AcroPdfEventBridge
 		public void WriteValue(string Section, string Key, string Value)
 		{
 			// The result of the write call is not checked, so a failed write goes unreported.
-			long nReturn = WritePrivateProfileString(Section, Key, Value, FilePath);
+			WritePrivateProfileString(Section, Key, Value, FilePath);
 		}
 
 		public string ReadValue(string Section, string Key, string Default = "")

@@ -86,9 +86,9 @@ namespace AcroPdfEventBridge {
                 list.Add(string.Format("UserDomainName : {0}", System.Environment.UserDomainName));
                 list.Add(string.Format("UserInteractive : {0}", System.Environment.UserInteractive));
                 list.Add(string.Format("Version : {0}.{1}", System.Environment.Version.Major, System.Environment.Version.Minor));
-                list.Add(string.Format(("CLR Version : " + currentAssembly.ImageRuntimeVersion)));
+                list.Add(("CLR Version : " + currentAssembly.ImageRuntimeVersion));
                 list.Add(string.Format("Is64BitProcess : {0}", (System.IntPtr.Size == 8)));
-                list.Add(string.Format(("Is64BitOperatingSystem : " + System.Environment.Is64BitOperatingSystem)));
+                list.Add(("Is64BitOperatingSystem : " + System.Environment.Is64BitOperatingSystem));
                 try {
                     System.Reflection.Assembly[] assemblies = System.AppDomain.CurrentDomain.GetAssemblies();
                     foreach (System.Reflection.Assembly asm in assemblies) {
@@ -96,7 +96,7 @@ namespace AcroPdfEventBridge {
                         // Stops at the first loaded assembly whose name starts with "NLog", so at
                         // most one version line is added.
                         if (asmName.Name.StartsWith("NLog")) {
-                            list.Add(string.Format(("nlog Version : " + asmName.Version)));
+                            list.Add(("nlog Version : " + asmName.Version));
                             break;
                         }
                     }
@@ -297,8 +297,7 @@ namespace AcroPdfEventBridge {
                 this.settings.SizeMByte = 2000;
                 return;
             }
-            int tmp = (2000 / this.settings.RotateNo);
-            this.settings.SizeMByte = tmp;
+            this.settings.SizeMByte = (2000 / this.settings.RotateNo);
         }
         
         // 文字列を環境変数で置換する
@@ -360,7 +359,7 @@ namespace AcroPdfEventBridge {
             // and Decrypt must match it.
             using (System.Security.Cryptography.RSACryptoServiceProvider rsa = new System.Security.Cryptography.RSACryptoServiceProvider(5120)) {
                 try {
-                    rsa.FromXmlString(xml.ToString());
+                    rsa.FromXmlString(xml);
                     // A block holds (key bytes - 42) bytes, and a char takes at most 3 in UTF-8, so a
                     // longer text is encrypted in pieces, each on a line of its own.
                     int size = (((rsa.KeySize / 8) - 42) / 3);
@@ -396,7 +395,7 @@ namespace AcroPdfEventBridge {
                     rsa.FromXmlString(xml);
                     System.Byte[] cipherbytes = System.Convert.FromBase64String(cipherText);
                     System.Byte[] plain = rsa.Decrypt(cipherbytes, true);
-                    return System.Text.Encoding.UTF8.GetString(plain).ToString();
+                    return System.Text.Encoding.UTF8.GetString(plain);
                 }
                 catch (System.Exception _) {
                     return cipherText;
@@ -541,7 +540,7 @@ namespace AcroPdfEventBridge {
                 for (int i = 0; (i < split.Length); i = (i + 1)) {
                     dir = (dir + (split[i] + "\\"));
                     if ((System.IO.Directory.Exists(dir) == false)) {
-                        System.IO.DirectoryInfo di = System.IO.Directory.CreateDirectory(dir);
+                        System.IO.Directory.CreateDirectory(dir);
                     }
                 }
             }
@@ -583,7 +582,7 @@ namespace AcroPdfEventBridge {
             }
             string defaultFileName = (dir + ("\\" 
                         + (userdomain + ("." 
-                        + (0 + ext))))).ToString();
+                        + (0 + ext)))));
             if (string.IsNullOrEmpty(this.settings.CustomizeFolderName) == false) {
                 userdomain = this.settings.CustomizeFolderName;
             }
@@ -642,7 +641,7 @@ namespace AcroPdfEventBridge {
         private string GetOldestFile(string dir, string pattern) {
             string oldestFile = (dir 
                         + ("\\" 
-                        + (0 + ".log"))).ToString();
+                        + (0 + ".log")));
             try {
                 string[] files = System.IO.Directory.GetFiles(dir, pattern);
                 System.DateTime[] times = new System.DateTime[files.Length];

@@ -33,7 +33,7 @@ namespace AcroPdfEventBridge
 				// a name with no backslash would make the index throw and land in the catch.
 				if (wi.Name.Contains(Get(767)))
 				{
-					userName = System.Security.Principal.WindowsIdentity.GetCurrent().Name.Split('\\')[1];
+					userName = wi.Name.Split('\\')[1];
 				}
 				else
 				{
