@@ -144,12 +144,12 @@ namespace AcroPdfEventBridge
         }
 
         /// <summary>
-        /// Calls this type's Finalize, then stops the garbage collector from running it a second
-        /// time.
+        /// Releases the connection point, then stops the garbage collector from finalizing this
+        /// object.
         /// </summary>
         public void Dispose()
         {
-            Finalize();
+            ReleaseConnectionPoint();
             GC.SuppressFinalize(this);
         }
     }

@@ -5,13 +5,11 @@ namespace AcroPdfEventBridge
 {
     internal sealed partial class DocumentEventSink
     {
-#pragma warning disable CS0465
         /// <summary>
         /// Unadvises every helper and releases the connection point, then clears both fields.
         /// Errors are swallowed: Mono's ReleaseComObject refuses a managed connection point.
         /// </summary>
-        private void Finalize()
-#pragma warning restore CS0465
+        private void ReleaseConnectionPoint()
         {
             lock (this)
             {
