@@ -451,12 +451,12 @@ namespace AcroPdfEventBridge {
                     sw = File.AppendText(fn);
                     // Line layout: "yyyy/MM/dd HH:mm:ss [[pid]][[level]][source] message",
                     // followed by the thread part when enabled.
-                    string amid = string.Format("[{0}]", ("[" + LogLevelToString(level) + "]"));
+                    string levelTag = string.Format("[{0}]", ("[" + LogLevelToString(level) + "]"));
                     string pid = string.Format("[{0}]", ("[" + System.Diagnostics.Process.GetCurrentProcess().Id + "]"));
                     string log = (now.ToString("yyyy/MM/dd HH:mm:ss") 
                                 + (" " 
                                 + (pid 
-                                + (amid 
+                                + (levelTag 
                                 + ("[" 
                                 + (source 
                                 + ("] " 
