@@ -14,10 +14,10 @@ namespace AcroPdfEventBridge
             // Subscribe before the runner starts so an error escaping it is still logged before
             // the process terminates.
             AppDomain.CurrentDomain.UnhandledException += Program_UnhandledException;
-            AppRunner c = new AppRunner();
+            AppRunner runner = new AppRunner();
 
             // The runner's return value becomes the process exit code.
-            return c.Start();
+            return runner.Start();
 
         }
 

@@ -40,11 +40,11 @@ namespace PrinterMonitorTW
         /// Compares only the decoded change flags; printer and time are ignored, and null gives
         /// false. Object.Equals and GetHashCode are not overridden.
         /// </summary>
-        public bool Equals(PrinterEventArgs PrinterEventArgs)
+        public bool Equals(PrinterEventArgs other)
         {
-            if (PrinterEventArgs != null)
+            if (other != null)
             {
-                if (PrinterEventArgs.PrinterChangeFlags.ChangeFlags == this.printerChangeFlags.ChangeFlags)
+                if (other.PrinterChangeFlags.ChangeFlags == this.printerChangeFlags.ChangeFlags)
                 {
                     return true;
                 }
